@@ -1,0 +1,12 @@
+#region
+
+using System.Windows;
+
+#endregion
+
+namespace DeSleeper.Client
+{
+	public partial class App : Application
+	{
+	}
+}

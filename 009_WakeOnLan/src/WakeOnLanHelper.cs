@@ -1,0 +1,82 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Net.NetworkInformation;
+using System.Text.RegularExpressions;
+
+namespace WakeOnLan
+{
+	public static class WakeOnLanHelper
+	{
+		const int _macSize = 6;
+
+		const int _recordSize = _macSize;
+
+		const int _macRepititionCount = 16;
+
+		public static void WakeUp(string mac)
+		{
+			WakeUp(Mac2Byte(mac));
+		}
+
+		public static void WakeUp(PhysicalAddress mac)
+		{
+			WakeUp(mac.GetAddressBytes());
+		}
+
+		public static void WakeUp(byte[] mac)
+		{
+			using (Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp))
+			{
+				IPEndPoint endPoint = new IPEndPoint(IPAddress.Broadcast, 40000);
+
+				socket.Connect(endPoint);
+
+				// Magic packet layout: 6 bytes of 0xFF, then the MAC repeated 16 times, giving 102
+				// bytes.
+				byte[] buffer = new byte[6 + (16 * 6)];
+
+				for (int i = 0; i < 6; i++)
+				{
+					buffer[i] = 0xFF;
+				}
+
+				for (int i = 1; i <= _macRepititionCount; i++)
+				{
+					// The MAC copies start at offset 6, after the 0xFF header; the mac array must
+					// hold at least 6 bytes or Array.Copy throws.
+					Array.Copy(mac, 0, buffer, i * 6, 6);
+				}
+
+				socket.Send(buffer);
+			}
+		}
+
+		public static bool ValidateMacAddress(string macAddress)
+		{
+			// Separators of any kind are stripped, so "00:11:22:aa:bb:cc" and "0011.22AA.BBCC"
+			// both pass with 12 digits.
+			var destination = Regex.Replace(macAddress, "[^0-9A-Fa-f]", "");
+
+			return destination.Length == _macSize * 2;
+		}
+
+		private static byte[] Mac2Byte(string macAddress)
+		{
+			// Each pair of the stripped digits becomes one byte, e.g. "0A-1B-..." gives 0x0A,
+			// 0x1B.
+			var destination = Regex.Replace(macAddress, "[^0-9A-Fa-f]", "");
+
+			if (!ValidateMacAddress(macAddress))
+				throw new ArgumentException("Mac Adress must be " + (2 * _macSize) + " digits of 0-9, A-F, a-f characters in length.");
+
+			var mac = new byte[_macSize];
+
+			for (var i = 0; i < mac.Length; i++)
+				mac[i] = byte.Parse(destination.Substring(i * 2, 2), System.Globalization.NumberStyles.HexNumber);
+
+			return mac;
+		}
+
+	}
+}
