@@ -73,6 +73,17 @@ namespace DeSleeper.Library.PowerManagement
 		Critical = 0x80000000
 	}
 
+	// this is from http://msdn.microsoft.com/en-us/library/aa373179(VS.85).aspx
+	/// <summary>
+	/// The action taken for a power event, with its flags and the notifications that go with it.
+	/// </summary>
+	public struct PowerActionPolicy
+	{
+		public PowerAction Action;
+		public PowerActionFlags Flags;
+		public PowerActionEventLevels EventCode;
+	}
+
     // this is from http://msdn.microsoft.com/en-us/library/aa372708(VS.85).aspx
 	/// <summary>
 	/// Describes the power state the battery meter is displaying.
