@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Net;
 using System.Net.Sockets;
 using System.Net.NetworkInformation;
@@ -28,8 +29,11 @@ namespace WakeOnLan
 		{
 			using (Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp))
 			{
-				IPEndPoint endPoint = new IPEndPoint(IPAddress.Broadcast, 40000);
+				// appSettings key WakeOnLanAddress of the running program's .config; broadcast when unset.
+				IPEndPoint endPoint = new IPEndPoint(IPAddress.Parse(ConfigurationManager.AppSettings["WakeOnLanAddress"] ?? IPAddress.Broadcast.ToString()), 40000);
 
+				// A socket may connect to the broadcast address only with SO_BROADCAST set.
+				socket.EnableBroadcast = true;
 				socket.Connect(endPoint);
 
 				// Magic packet layout: 6 bytes of 0xFF, then the MAC repeated 16 times, giving 102
