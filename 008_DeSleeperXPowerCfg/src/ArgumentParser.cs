@@ -184,12 +184,12 @@ namespace DeSleeper.XPowerCfg
 		}
 
         /// <summary>
-        /// hh:mm:ss is tried first, so "90" parses as 90 days rather than 90 seconds; "1.5" gives
+        /// Text with a colon is read as hh:mm:ss, any other as seconds: "90" is 90 seconds, "1.5"
         /// 1.5 seconds.
         /// </summary>
         private static bool tryParseTimeout(string arg, out TimeSpan timeout)
         {
-            if (TimeSpan.TryParse(arg, out timeout))
+            if (TimeSpan.TryParse(arg, out timeout) && arg.Contains(':'))
             {
                 return true;
             }

@@ -3,6 +3,7 @@ using System.Globalization;
 using System.Linq;
 using DeSleeper.Library.PowerManagement;
 using DeSleeper.XPowerCfg.Properties;
+using WakeOnLan;
 
 namespace DeSleeper.XPowerCfg
 {
@@ -179,8 +180,8 @@ namespace DeSleeper.XPowerCfg
 			// Only adapters with wake-up or magic-packet mode disabled are touched; ones already
 			// fully on are left alone.
 			foreach(var nic in WakeOnLanNetworkInterface.GetAllRelevantInterfaces()
-				.Where(intf => intf.WakeOnLanConfiguration.WakeOnLanEnabled == Library.ConfigurationState.Disabled
-					|| intf.WakeOnLanConfiguration.MagicPacketEnabled == Library.ConfigurationState.Disabled))
+				.Where(intf => intf.WakeOnLanConfiguration.WakeOnLanEnabled == ConfigurationState.Disabled
+					|| intf.WakeOnLanConfiguration.MagicPacketEnabled == ConfigurationState.Disabled))
 			{
 				nic.EnableWakeOnLan();
 			}

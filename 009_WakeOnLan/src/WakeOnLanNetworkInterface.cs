@@ -45,6 +45,11 @@ namespace WakeOnLan
 		{
 			get { return (this == Enabled); }
 		}
+
+		public override string ToString()
+		{
+			return _value.ToString();
+		}
 	}
 
 	public class WakeOnLanConfiguration

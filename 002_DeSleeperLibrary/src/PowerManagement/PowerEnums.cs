@@ -183,7 +183,10 @@ namespace DeSleeper.Library.PowerManagement
 		/// Performance is adaptive (the degree of degradation is specified though
 		/// the processor throttle property).
 		/// </summary>
-		Adaptive= 3
+		Adaptive= 3,
+		// the names XPowerCfg uses: processor power management off, and adaptive throttling
+		Disabled = None,
+		EfficientCpuUsage = Adaptive
 	}
 
 	// this is from http://msdn.microsoft.com/en-us/library/aa373203(VS.85).aspx
