@@ -4,9 +4,9 @@ using System;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
+using DeSleeper.Client.Commands;
 using DeSleeper.Client.Installation;
 using DeSleeper.Client.Threading;
-using DeSleeper.Library.Logging;
 using NLog;
 
 #endregion
@@ -26,11 +26,31 @@ namespace DeSleeper.Client
 
 		public ServicePage()
 		{
+			// Set before InitializeComponent, so that the buttons' bindings find them.
+			InstallServiceCommand = new InstallServiceCommand();
+			InstallServiceCommand.ExecutionStarting += executionStarting;
+			InstallServiceCommand.ExecutionComplete += executionComplete;
+			UninstallServiceCommand = new UninstallServiceCommand();
+			UninstallServiceCommand.ExecutionStarting += executionStarting;
+			UninstallServiceCommand.ExecutionComplete += executionComplete;
+			ConfigureTargetsCommand = new ConfigureTargetsCommand();
+			ConfigureTargetsCommand.ExecutionStarting += executionStarting;
+			ConfigureTargetsCommand.ExecutionComplete += executionComplete;
+
 			InitializeComponent();
 			// Runs after InitializeComponent because it writes to installServiceButton, which only
 			// exists once the XAML is loaded.
 			setInstalled();
 		}
+
+		public InstallServiceCommand InstallServiceCommand { get; private set; }
+
+		public UninstallServiceCommand UninstallServiceCommand { get; private set; }
+
+		/// <summary>
+		/// Typed as its base: the command class is internal, and bindings read public properties.
+		/// </summary>
+		public AsyncCommand ConfigureTargetsCommand { get; private set; }
 
 		private void executionStarting(object sender, EventArgs e)
 		{

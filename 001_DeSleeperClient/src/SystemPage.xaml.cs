@@ -2,10 +2,12 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
+using DeSleeper.Client.Commands;
 using DeSleeper.Client.Threading;
 using DeSleeper.Client.ViewModel;
 using System.ComponentModel;
 using DeSleeper.Library;
+using DeSleeper.Library.PowerManagement;
 using NLog;
 
 namespace DeSleeper.Client
@@ -22,6 +24,15 @@ namespace DeSleeper.Client
 
         public SystemPage()
         {
+            // Set before InitializeComponent, so that the bindings to them find them.
+            EnableWakeOnLanCommand = new EnableWakeOnLanCommand();
+            EnableWakeOnLanCommand.ExecutionStarting += executionStarting;
+            EnableWakeOnLanCommand.ExecutionComplete += executionComplete;
+            SetSleepStateCommand = new SetSleepStateCommand();
+            SetSleepStateCommand.ExecutionStarting += executionStarting;
+            SetSleepStateCommand.ExecutionComplete += executionComplete;
+            PowerScheme = PowerScheme.GetCurrent();
+
             // Bindings exist only after InitializeComponent, so they are captured here and not in
             // field initializers.
             InitializeComponent();
@@ -30,6 +41,16 @@ namespace DeSleeper.Client
             _wakeOnLanEnabledBinding = BindingOperations.GetBinding(wakeOnLanEnabled, CheckBox.IsCheckedProperty);
             _wakeOnlyForMagicBinding = BindingOperations.GetBinding(wakeOnlyForMagic, CheckBox.IsCheckedProperty);
         }
+
+        public EnableWakeOnLanCommand EnableWakeOnLanCommand { get; private set; }
+
+        public SetSleepStateCommand SetSleepStateCommand { get; private set; }
+
+        /// <summary>
+        /// The active power scheme: sleepTimeout edits its AC sleep timeout, and updateButton
+        /// writes it through SetSleepStateCommand.
+        /// </summary>
+        public PowerScheme PowerScheme { get; private set; }
 
         private void executionStarting(object sender, EventArgs e)
         {

@@ -5,14 +5,11 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using DeSleeper.Client.Communication;
+using DeSleeper.Client.Commands;
 using DeSleeper.Client.Properties;
 using DeSleeper.Client.Threading;
 using DeSleeper.Client.WakeUp;
 using DeSleeper.Library;
-using DeSleeper.Library.Communication;
-using DeSleeper.Library.Logging;
-using DeSleeper.Library.Properties;
 using NLog;
 
 #endregion
@@ -25,8 +22,15 @@ namespace DeSleeper.Client
 
 		public WakeUpPage()
 		{
+			// Set before InitializeComponent, so that the wake up button's bindings find it.
+			WakeUpCommand = new WakeUpCommand();
+			WakeUpCommand.ExecutionStarting += executionStarting;
+			WakeUpCommand.ExecutionComplete += executionComplete;
+
 			InitializeComponent();
 		}
+
+		public WakeUpCommand WakeUpCommand { get; private set; }
 
 		private void executionStarting(object sender, EventArgs e)
 		{
