@@ -8,9 +8,12 @@ namespace DeSleeper.Service
     using System.ServiceModel.Security;
 
     using DeSleeper.Library;
+    using DeSleeper.Service.Model;
     using DeSleeper.Service.Properties;
 
     using NLog;
+
+    using WakeOnLan;
 
     /// <summary>
     /// One instance serves every peer, so the static _instance and the hosted object are the same
@@ -145,6 +148,14 @@ namespace DeSleeper.Service
         {
             var builder = new ConfigurationBuilder();
             return builder.IsRegisterServiceConfigured();
+        }
+
+        /// <summary>
+        /// True when the settings name a cloud account whose wake-up requests RegisterWithLiveMesh takes.
+        /// </summary>
+        public static bool IsCloudConfigured()
+        {
+            return Settings.Default.CloudSettings != null;
         }
     }
 }

@@ -56,6 +56,7 @@ namespace DeSleeper.ServiceHost
             {
                 _serviceHost = new System.ServiceModel.ServiceHost(typeof(WakeUpService));
                 _serviceHost.Open();
+                logger.Info("WakeUp Service started at {0}", string.Join(", ", _serviceHost.BaseAddresses));
 
                 try
                 {
@@ -67,6 +68,19 @@ namespace DeSleeper.ServiceHost
                 catch (Exception e)
                 {
                     logger.ErrorException("Failure starting proxy register service (WakeUp Service is running): ", e);
+                }
+
+                try
+                {
+                    if (ProxyRegister.IsCloudConfigured())
+                    {
+                        ProxyRegister.RegisterWithLiveMesh();
+                        logger.Info("Taking wake-up requests from the cloud account");
+                    }
+                }
+                catch (Exception e)
+                {
+                    logger.ErrorException("Failure taking wake-up requests from the cloud (WakeUp Service is running): ", e);
                 }
             }
             catch (Exception e)
@@ -88,6 +102,7 @@ namespace DeSleeper.ServiceHost
                 }
                 // Stop runs whether or not the register was started.
                 ProxyRegister.Stop();
+                logger.Info("Service stopped");
             }
             catch (Exception e)
             {

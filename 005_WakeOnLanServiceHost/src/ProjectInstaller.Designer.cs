@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.Configuration;
 using System.ServiceProcess;
 using NLog;
-using WakeOnLanService;
+using DeSleeper.Service;
 
 namespace WakeOnLanServiceHost
 {

@@ -4,7 +4,7 @@ using System.ServiceModel;
 using System.ServiceProcess;
 using System.Threading;
 using NLog;
-using WakeOnLanService;
+using DeSleeper.Service;
 
 namespace WakeOnLanServiceHost
 {
@@ -40,6 +40,7 @@ namespace WakeOnLanServiceHost
             {
                 _serviceHost = new ServiceHost(typeof(WakeUpService));
                 _serviceHost.Open();
+                logger.Info("WakeUp Service started at {0}", string.Join(", ", _serviceHost.BaseAddresses));
 
                 // A proxy register failure is only logged, so the wake-up host opened above keeps
                 // serving and the service still starts.
@@ -53,6 +54,19 @@ namespace WakeOnLanServiceHost
                 catch (Exception e)
                 {
                     logger.ErrorException("Failure starting proxy register service (WakeUp Service is running): ", e);
+                }
+
+                try
+                {
+                    if (ProxyRegister.IsCloudConfigured())
+                    {
+                        ProxyRegister.RegisterWithLiveMesh();
+                        logger.Info("Taking wake-up requests from the cloud account");
+                    }
+                }
+                catch (Exception e)
+                {
+                    logger.ErrorException("Failure taking wake-up requests from the cloud (WakeUp Service is running): ", e);
                 }
             }
             catch (Exception e)
@@ -75,6 +89,7 @@ namespace WakeOnLanServiceHost
                     _serviceHost.Close();
                 }
                 ProxyRegister.Stop();
+                logger.Info("Service stopped");
             }
             catch (Exception e)
             {

@@ -5,7 +5,7 @@ using System.Xml;
 using System.Xml.Schema;
 using System.Xml.Serialization;
 
-namespace WakeOnLanService
+namespace DeSleeper.Service.Model
 {
     public class HostInfo : IXmlSerializable, IEquatable<HostInfo>
     {

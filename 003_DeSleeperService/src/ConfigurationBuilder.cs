@@ -4,7 +4,7 @@ using System.ServiceModel;
 using System.ServiceModel.Configuration;
 using System.ServiceModel.PeerResolvers;
 
-namespace WakeOnLanService
+namespace DeSleeper.Service
 {
     public class ConfigurationBuilder
     {
@@ -28,12 +28,12 @@ namespace WakeOnLanService
         /// <summary>
         /// Gets the name of the default wake up service.
         /// </summary>
-        internal const string _wakeUpServiceName = "WakeOnLanService.WakeUpService";
+        internal const string _wakeUpServiceName = "DeSleeper.Service.WakeUpService";
 
         /// <summary>
         /// Gets the name of the default register service.
         /// </summary>
-        internal const string _registerServiceName = "WakeOnLanService.ProxyRegister";
+        internal const string _registerServiceName = "DeSleeper.Service.ProxyRegister";
 
         internal const string _defaultBehaviorName = "WakeOnLanService.DefaultBehavior";
 
@@ -106,19 +106,24 @@ namespace WakeOnLanService
         {
             if (!IsWakeUpServiceConfigured())
             {
-                var wakeUpService = new ServiceElement(_wakeUpServiceName)
+                var wakeUpService = new ServiceElement
                 {
+                    Name = _wakeUpServiceName,
                     BehaviorConfiguration = behaviorElement.Name,
                     Endpoints =
                     {
-                        new ServiceEndpointElement(new Uri("", UriKind.Relative), typeof (IWakeUpService).FullName)
+                        new ServiceEndpointElement
                             {
+                                Address = new Uri("", UriKind.Relative),
+                                Contract = typeof (IWakeUpService).FullName,
                                 Name = "WakeUpService",
                                 BindingConfiguration = bindingElement.Name,
                                 Binding = "wsHttpBinding"
                             },
-                        new ServiceEndpointElement(new Uri("mex", UriKind.Relative), "IMetadataExchange")
+                        new ServiceEndpointElement
                             {
+                                Address = new Uri("mex", UriKind.Relative),
+                                Contract = "IMetadataExchange",
                                 Binding = "mexHttpBinding"
                             }
                     }
@@ -186,13 +191,16 @@ namespace WakeOnLanService
         {
             if (!IsRegisterServiceConfigured())
             {
-                var registerService = new ServiceElement(_registerServiceName)
+                var registerService = new ServiceElement
                 {
+                    Name = _registerServiceName,
                     BehaviorConfiguration = behaviorElement.Name,
                     Endpoints =
                     {
-                        new ServiceEndpointElement(new Uri("", UriKind.Relative), typeof(IProxyRegister).FullName)
+                        new ServiceEndpointElement
                         {
+                            Address = new Uri("", UriKind.Relative),
+                            Contract = typeof(IProxyRegister).FullName,
                             Name = "ProxyRegister",
                             BindingConfiguration = bindingElement.Name,
                             Binding = "netPeerTcpBinding"
@@ -210,8 +218,10 @@ namespace WakeOnLanService
 
         private ChannelEndpointElement _setupPeerClientElement(EndpointAddress address, IBindingConfigurationElement bindingElement)
         {
-            var element = new ChannelEndpointElement(address, typeof(IProxyRegister).FullName)
+            var element = new ChannelEndpointElement
             {
+                Address = address.Uri,
+                Contract = typeof(IProxyRegister).FullName,
                 Name = _peerClientEndpointName,
                 Binding = "netPeerTcpBinding",
                 BindingConfiguration = bindingElement.Name

@@ -3,9 +3,11 @@ using System.Security.Principal;
 using System.ServiceModel;
 using System.ServiceModel.Security;
 
+using DeSleeper.Service.Model;
+
 using NLog;
 
-namespace WakeOnLanService
+namespace DeSleeper.Service
 {
     public class WakeUpService : IWakeUpService
     {
@@ -21,7 +23,7 @@ namespace WakeOnLanService
         public void WakeUpByHostName(string hostName)
         {
             checkSecurity();
-            DestinationCache.Instance.WakeUpRegisteredHost(hostName);
+            TargetCache.Instance.WakeUpRegisteredHost(hostName);
         }
         #endregion
 

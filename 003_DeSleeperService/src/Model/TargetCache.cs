@@ -16,20 +16,20 @@ using NLog;
 
 using WakeOnLan;
 
-namespace WakeOnLanService
+namespace DeSleeper.Service.Model
 {
-    public class DestinationCache : IXmlSerializable, IEquatable<DestinationCache>
+    public class TargetCache : IXmlSerializable, IEquatable<TargetCache>
     {
         private readonly Dictionary<string, HostInfo> _cache = new Dictionary<string, HostInfo>();
-        private static DestinationCache _instance;
+        private static TargetCache _instance;
 
-        public static DestinationCache Instance
+        public static TargetCache Instance
         {
             get
             {
                 if (_instance == null)
                 {
-                    _instance = Properties.Settings.Default.DestinationCache ?? new DestinationCache();
+                    _instance = Properties.Settings.Default.TargetCache ?? new TargetCache();
                     _instance.WakeUpUnregisteredDestinations = Properties.Settings.Default.WakeUpUnregisteredDestinations;
                 }
 
@@ -39,7 +39,7 @@ namespace WakeOnLanService
 
         public static void Save()
         {
-            Properties.Settings.Default.DestinationCache = Instance;
+            Properties.Settings.Default.TargetCache = Instance;
             Properties.Settings.Default.WakeUpUnregisteredDestinations = _instance.WakeUpUnregisteredDestinations;
             Properties.Settings.Default.Save();
         }
@@ -52,18 +52,42 @@ namespace WakeOnLanService
 
         public bool WakeUpUnregisteredDestinations { get; set; }
 
-        public DestinationCache()
+        public TargetCache()
         {
         }
 
-        public DestinationCache(Dictionary<string, HostInfo> cache)
+        public TargetCache(Dictionary<string, HostInfo> cache)
         {
             _cache = cache;
         }
 
-        public bool TryGetValue(string hostName, out HostInfo info)
+        /// <summary>
+        /// Finds a registered host. Unless registeredOnly, an unregistered host is resolved through
+        /// DNS and ARP, and cached, when WakeUpUnregisteredDestinations allows it.
+        /// </summary>
+        public bool TryGetValue(string hostName, bool registeredOnly, out HostInfo info)
         {
-            return _cache.TryGetValue(hostName, out info);
+            if (!_cache.TryGetValue(hostName, out info) && !registeredOnly && WakeUpUnregisteredDestinations)
+            {
+                // Wake up host if not registered, but caller has permission.
+                var entry = Dns.GetHostEntry(hostName);
+                var address = entry.AddressList[0];
+
+                var mac = new byte[6];
+                uint len = (uint)mac.Length;
+
+                if (SendARP((int)address.Address, 0, mac, ref len) != 0)
+                {
+                    // Destination not found, quit.
+                    return false;
+                }
+
+                // Cache computer for future wake ups.
+                info = new HostInfo { Current = address, Subnet = IPAddress.Any, MacAddress = new PhysicalAddress(mac) };
+                AddHostInfo(hostName, info);
+            }
+
+            return info != null;
         }
 
         public void AddHostInfo(string host, IPAddress current, string macAddress, IPAddress subnet)
@@ -103,27 +127,7 @@ namespace WakeOnLanService
 
             HostInfo hostInfo;
 
-            if (!TryGetValue(hostName, out hostInfo) && WakeUpUnregisteredDestinations)
-            {
-                // Wake up host if not registered, but caller has permission.
-                var entry = Dns.GetHostEntry(hostName);
-                var address = entry.AddressList[0];
-
-                var mac = new byte[6];
-                uint len = (uint)mac.Length;
-
-                if (SendARP((int)address.Address, 0, mac, ref len) != 0)
-                {
-                    // Destination not found, quit.
-                    return;
-                }
-
-                // Cache computer for future wake ups.
-                hostInfo = new HostInfo { Current = address, Subnet = IPAddress.Any, MacAddress = new PhysicalAddress(mac) };
-                AddHostInfo(hostName, hostInfo);
-            }
-
-            if (hostInfo == null)
+            if (!TryGetValue(hostName, false, out hostInfo))
             {
                 throw new InvalidOperationException("Unregistered host, wake up failed.");
             }
@@ -175,9 +179,9 @@ namespace WakeOnLanService
 
         #endregion
 
-        #region IEquatable<DestinationCache>
+        #region IEquatable<TargetCache>
 
-        public bool Equals(DestinationCache other)
+        public bool Equals(TargetCache other)
         {
             if (ReferenceEquals(null, other)) return false;
             if (ReferenceEquals(this, other)) return true;
@@ -188,8 +192,8 @@ namespace WakeOnLanService
         {
             if (ReferenceEquals(null, obj)) return false;
             if (ReferenceEquals(this, obj)) return true;
-            if (obj.GetType() != typeof(DestinationCache)) return false;
-            return Equals((DestinationCache)obj);
+            if (obj.GetType() != typeof(TargetCache)) return false;
+            return Equals((TargetCache)obj);
         }
 
         public override int GetHashCode()
