@@ -92,19 +92,20 @@ namespace Tests
 		[Fact]
 		public void UnregisteredHostIsRefusedOrResolvedThroughArpAndCached()
 		{
+			// localhost resolves from the hosts file, so no name query leaves this machine.
 			var table = Path.GetTempFileName();
 			File.WriteAllText(table, "IP address       HW type     Flags       HW address            Mask     Device\n" +
-			                         "198.51.100.7     0x1         0x2         02:00:00:00:00:07     *        eth0\n");
+			                         "127.0.0.1        0x1         0x2         02:00:00:00:00:07     *        lo\n");
 			Environment.SetEnvironmentVariable("IPHLPAPI_ARP_TABLE", table);
 			try
 			{
-				TargetCache.Instance.WakeUpUnregisteredDestinations = false;
-				Assert.Throws<InvalidOperationException>(() => TargetCache.Instance.WakeUpRegisteredHost("198.51.100.7"));
+				var cache = new TargetCache { WakeUpUnregisteredDestinations = false };
+				Assert.Throws<InvalidOperationException>(() => cache.WakeUpRegisteredHost("localhost"));
 
-				TargetCache.Instance.WakeUpUnregisteredDestinations = true;
-				TargetCache.Instance.WakeUpRegisteredHost("198.51.100.7");
+				cache.WakeUpUnregisteredDestinations = true;
+				cache.WakeUpRegisteredHost("localhost");
 				HostInfo info;
-				Assert.True(TargetCache.Instance.TryGetValue("198.51.100.7", true, out info));
+				Assert.True(cache.TryGetValue("localhost", true, out info));
 				Assert.Equal(PhysicalAddress.Parse("02-00-00-00-00-07"), info.MacAddress);
 			}
 			finally
