@@ -1,7 +1,7 @@
 // Stand-in for the Windows InstallUtil.exe: runs the installers of an assembly. Mono's
 // installutil accepts no installer parameters and gives the installers no Context, and Mono's
 // Installer.Install raises no events, so this program gives each installer the Context that
-// InstallUtil.exe would (/Name=value parameters) and raises BeforeInstall and AfterInstall itself.
+// InstallUtil.exe would (/Name=value parameters) and raises BeforeInstall itself.
 //     mono InstallUtil.exe [/Name=value ...] assembly.exe
 using System;
 using System.Collections;
@@ -10,6 +10,7 @@ using System.Configuration.Install;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 
 namespace InstallUtil
 {
@@ -17,7 +18,7 @@ namespace InstallUtil
 	{
 		static int Main(string[] args)
 		{
-			var parameters = args.Where(arg => arg.StartsWith("/") || arg.StartsWith("-")).ToArray();
+			var parameters = args.Where(arg => Regex.IsMatch(arg, @"^/\w+=")).ToArray();
 			var path = args.Except(parameters).LastOrDefault();
 			if (path == null)
 			{
@@ -29,8 +30,7 @@ namespace InstallUtil
 			foreach (var parameter in parameters)
 			{
 				var split = parameter.IndexOf('=');
-				var name = split < 0 ? parameter.Substring(1) : parameter.Substring(1, split - 1);
-				context.Parameters[name] = split < 0 ? "true" : parameter.Substring(split + 1);
+				context.Parameters[parameter.Substring(1, split - 1)] = parameter.Substring(split + 1);
 			}
 
 			try
@@ -50,7 +50,6 @@ namespace InstallUtil
 					var state = new Hashtable();
 					raise(installer, "OnBeforeInstall", state);
 					installer.Install(state);
-					raise(installer, "OnAfterInstall", state);
 					installer.Commit(state);
 				}
 			}
