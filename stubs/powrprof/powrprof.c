@@ -326,7 +326,6 @@ uint32_t PowerSetActiveScheme(void *rootPowerKey, const GUID *schemeGuid)
 	return ERROR_SUCCESS;
 }
 
-/* The copy gets a new random GUID unless the caller passes one in *destinationSchemeGuid. */
 uint32_t PowerDuplicateScheme(void *rootPowerKey, const GUID *sourceSchemeGuid, GUID **destinationSchemeGuid)
 {
 	if (destinationSchemeGuid == NULL) return ERROR_INVALID_PARAMETER;
@@ -336,22 +335,18 @@ uint32_t PowerDuplicateScheme(void *rootPowerKey, const GUID *sourceSchemeGuid, 
 	if (schemeCount == MAX_SCHEMES) return ERROR_INVALID_PARAMETER;
 	scheme_t *copy = &schemes[schemeCount++];
 	*copy = *source;
-	if (*destinationSchemeGuid != NULL) copy->guid = **destinationSchemeGuid;
-	else
+	FILE *random = fopen("/dev/urandom", "rb");
+	if (random == NULL || fread(&copy->guid, sizeof(GUID), 1, random) != 1)
 	{
-		FILE *random = fopen("/dev/urandom", "rb");
-		if (random == NULL || fread(&copy->guid, sizeof(GUID), 1, random) != 1)
-		{
-			if (random != NULL) fclose(random);
-			schemeCount--;
-			return ERROR_INVALID_PARAMETER;
-		}
-		fclose(random);
-		copy->guid.Data3 = (uint16_t)((copy->guid.Data3 & 0x0fff) | 0x4000);
-		copy->guid.Data4[0] = (uint8_t)((copy->guid.Data4[0] & 0x3f) | 0x80);
-		*destinationSchemeGuid = malloc(sizeof(GUID));
-		**destinationSchemeGuid = copy->guid;
+		if (random != NULL) fclose(random);
+		schemeCount--;
+		return ERROR_INVALID_PARAMETER;
 	}
+	fclose(random);
+	copy->guid.Data3 = (uint16_t)((copy->guid.Data3 & 0x0fff) | 0x4000);
+	copy->guid.Data4[0] = (uint8_t)((copy->guid.Data4[0] & 0x3f) | 0x80);
+	*destinationSchemeGuid = malloc(sizeof(GUID));
+	**destinationSchemeGuid = copy->guid;
 	saveState();
 	return ERROR_SUCCESS;
 }
