@@ -136,6 +136,35 @@ namespace Tests
 			Assert.True(new ConfigurationBuilder(ConfigurationManager.OpenMappedExeConfiguration(map, ConfigurationUserLevel.None)).IsRegisterServiceConfigured());
 			File.Delete(file);
 		}
+
+		[Fact]
+		public void RegisterServiceWithoutAnAddressGoesOnTheDefaultMesh()
+		{
+			var file = Path.GetTempFileName();
+			File.WriteAllText(file, "<?xml version=\"1.0\" encoding=\"utf-8\"?><configuration />");
+			var builder = new ConfigurationBuilder(ConfigurationManager.OpenMappedExeConfiguration(new ExeConfigurationFileMap { ExeConfigFilename = file }, ConfigurationUserLevel.None));
+			builder.SetupPeerService(null);
+			builder.Save();
+
+			Assert.Contains("baseAddress=\"net.p2p://wakeonlanproxymesh/RegisterService\"", File.ReadAllText(file));
+			File.Delete(file);
+		}
+	}
+
+	[Collection("Loopback packet")]
+	public class ProxyRegisterTests
+	{
+		[Fact]
+		public void KnownPeerIsUpdatedAndNotAnswered()
+		{
+			TargetCache.Instance.AddHostInfo("mesh-peer", IPAddress.Parse("10.0.0.7"), "02-00-00-00-00-05", IPAddress.Parse("255.255.255.0"));
+
+			// Outside a call there is no callback channel, so an answer would throw.
+			new ProxyRegister().RegisterForSubnet("mesh-peer", IPAddress.Parse("10.0.0.8"), IPAddress.Parse("255.255.255.0"), "02-00-00-00-00-05");
+			HostInfo info;
+			Assert.True(TargetCache.Instance.TryGetValue("mesh-peer", true, out info));
+			Assert.Equal(IPAddress.Parse("10.0.0.8"), info.Current);
+		}
 	}
 
 	/// <summary>

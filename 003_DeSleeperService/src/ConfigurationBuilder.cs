@@ -149,7 +149,7 @@ namespace DeSleeper.Service
             var serviceElement = _setupRegisterServiceElement(behaviorElement, binding);
 
             Uri registerUri;
-            if (Uri.TryCreate(address ?? _defaultWakeUpAddress, "RegisterService", out registerUri))
+            if (Uri.TryCreate(address ?? new Uri(_defaultMeshAddress), "RegisterService", out registerUri))
             {
                 serviceElement.Host.BaseAddresses.Clear();
                 serviceElement.Host.BaseAddresses.Add(new BaseAddressElement { BaseAddress = registerUri.ToString() });

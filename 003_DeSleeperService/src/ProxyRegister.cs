@@ -1,9 +1,11 @@
 namespace DeSleeper.Service
 {
     using System;
+    using System.Configuration;
     using System.Linq;
     using System.Net;
     using System.Net.NetworkInformation;
+    using System.Net.Sockets;
     using System.ServiceModel;
     using System.ServiceModel.Security;
 
@@ -25,6 +27,7 @@ namespace DeSleeper.Service
         private static readonly Logger _logger = LogManager.GetCurrentClassLogger();
         private static ServiceHost _host;
         private static ProxyRegister _instance;
+        private static DuplexChannelFactory<IProxyRegister> _channelFactory;
 
         public static ProxyRegister Instance
         {
@@ -50,7 +53,8 @@ namespace DeSleeper.Service
             }
             // A new host is created on each call, while an existing _instance is reused.
             _host = new ServiceHost(_instance);
-            _host.Credentials.Peer.MeshPassword = "Test";
+            // appSettings key MeshPassword of the host's .config; every peer of the mesh uses the same.
+            _host.Credentials.Peer.MeshPassword = ConfigurationManager.AppSettings["MeshPassword"];
             _host.Credentials.Peer.MessageSenderAuthentication.CertificateValidationMode =
                 X509CertificateValidationMode.PeerOrChainTrust;
             _host.Open();
@@ -60,8 +64,9 @@ namespace DeSleeper.Service
 
             // Passing _instance as the callback object makes replies from peers arrive in
             // RegisterForSubnet on this same object.
-            var channel = new DuplexChannelFactory<IProxyRegister>(_instance, ConfigurationBuilder.PeerClientEndpointName);
-            IProxyRegister proxy = channel.CreateChannel();
+            _channelFactory = new DuplexChannelFactory<IProxyRegister>(_instance, ConfigurationBuilder.PeerClientEndpointName);
+            _channelFactory.Credentials.Peer.MeshPassword = _host.Credentials.Peer.MeshPassword;
+            IProxyRegister proxy = _channelFactory.CreateChannel();
             registerMyMachineWithEndpoint(proxy);
             _logger.Info("Machine registered with mesh");
         }
@@ -103,6 +108,12 @@ namespace DeSleeper.Service
             {
                 return;
             }
+            // Closing the factory also closes the channel that announced this machine.
+            if (_channelFactory != null)
+            {
+                _channelFactory.Close();
+                _channelFactory = null;
+            }
             _host.Close();
             _host = null;
         }
@@ -113,18 +124,24 @@ namespace DeSleeper.Service
         }
 
         /// <summary>
-        /// Records the announcing peer, then answers over its callback channel so the sender learns
-        /// about this machine too.
+        /// Records the announcing peer. A peer not known before is answered over its callback
+        /// channel so the sender learns about this machine too; the answer to an answer is not
+        /// sent, since that sender is known by then.
         /// </summary>
         public void RegisterForSubnet(string host, IPAddress current, IPAddress subnet, string macAddress)
         {
+            HostInfo known;
+            var isNew = !TargetCache.Instance.TryGetValue(host, true, out known);
             TargetCache.Instance.AddHostInfo(host, current, macAddress, subnet);
-            registerMyMachineWithEndpoint(ProxyRegister.Callback);
+            if (isNew)
+            {
+                registerMyMachineWithEndpoint(ProxyRegister.Callback);
+            }
         }
 
         /// <summary>
-        /// Sends one registration per unicast address on every interface that is up, so a machine
-        /// with two adapters and three addresses sends three messages.
+        /// Sends one registration per IPv4 unicast address on every interface that is up, so a
+        /// machine with two adapters and three such addresses sends three messages.
         /// </summary>
         private static void registerMyMachineWithEndpoint(IProxyRegister proxy)
         {
@@ -133,10 +150,10 @@ namespace DeSleeper.Service
                         select new { networkInterface = networkInterface, address = address };
             var selected = from unique in local
                            where unique.networkInterface.OperationalStatus == OperationalStatus.Up
+                                 && unique.address.Address.AddressFamily == AddressFamily.InterNetwork
                            select new { networkInterface = unique.networkInterface, address = unique.address };
             foreach (var item in selected)
             {
-                // IPv4Mask is used for every address, including IPv6 ones.
                 proxy.RegisterForSubnet(Dns.GetHostName(),
                                         item.address.Address,
                                         item.address.IPv4Mask,

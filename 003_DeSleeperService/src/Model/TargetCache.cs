@@ -22,18 +22,22 @@ namespace DeSleeper.Service.Model
     {
         private readonly Dictionary<string, HostInfo> _cache = new Dictionary<string, HostInfo>();
         private static TargetCache _instance;
+        private static readonly object _instanceLock = new object();
 
         public static TargetCache Instance
         {
             get
             {
-                if (_instance == null)
+                lock (_instanceLock)
                 {
-                    _instance = Properties.Settings.Default.TargetCache ?? new TargetCache();
-                    _instance.WakeUpUnregisteredDestinations = Properties.Settings.Default.WakeUpUnregisteredDestinations;
-                }
+                    if (_instance == null)
+                    {
+                        _instance = Properties.Settings.Default.TargetCache ?? new TargetCache();
+                        _instance.WakeUpUnregisteredDestinations = Properties.Settings.Default.WakeUpUnregisteredDestinations;
+                    }
 
-                return _instance;
+                    return _instance;
+                }
             }
         }
 
@@ -198,7 +202,7 @@ namespace DeSleeper.Service.Model
 
         public override int GetHashCode()
         {
-            return _cache != null ? _cache.GetHashCode() : 0;
+            return _cache != null ? _cache.Keys.Aggregate(0, (hash, key) => hash ^ key.GetHashCode()) : 0;
         }
 
         #endregion
