@@ -385,9 +385,9 @@ namespace DeSleeper.Library.PowerManagement
 				settingGuidPtr = guidToPtr(settingGuid);
 				IntPtr buffer = IntPtr.Zero;
 				String valueString = value as String;
-				// The string size counts no terminating null. For "Sleep" that is 5 * 2 = 10
-				// bytes, although StringToHGlobalUni writes 12.
-				Int32 bufferSize = valueString == null ? Marshal.SizeOf(value) : valueString.Length * sizeof(Char);
+				// The string size counts the terminating null, as the API asks. For "Sleep" that is
+				// 6 * 2 = 12 bytes, all that StringToHGlobalUni writes.
+				Int32 bufferSize = valueString == null ? Marshal.SizeOf(value) : (valueString.Length + 1) * sizeof(Char);
 				try
 				{
 					if (valueString != null)
