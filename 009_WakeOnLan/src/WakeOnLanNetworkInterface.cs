@@ -278,20 +278,24 @@ namespace WakeOnLan
 
 		private ManagementObject getWakeEnableSetting()
 		{
-			var searcher =
+			// The searcher and its results hold WMI objects, released here; the row returned
+			// stays usable.
+			using (var searcher =
 				new ManagementObjectSearcher(
 					new ManagementScope("root/wmi"),
-					new ObjectQuery("SELECT * FROM MSPower_DeviceWakeEnable"));
-
-			foreach (var row in searcher.Get())
+					new ObjectQuery("SELECT * FROM MSPower_DeviceWakeEnable")))
+			using (var rows = searcher.Get())
 			{
-				var instanceName = row["InstanceName"] as string;
-
-				// WMI instance names start with the PnP device ID followed by an instance suffix,
-				// so a prefix match is used and the first hit wins.
-				if (instanceName.StartsWith(DeviceID, StringComparison.InvariantCultureIgnoreCase))
+				foreach (var row in rows)
 				{
-					return row as ManagementObject;
+					var instanceName = row["InstanceName"] as string;
+
+					// WMI instance names start with the PnP device ID followed by an instance suffix,
+					// so a prefix match is used and the first hit wins.
+					if (instanceName.StartsWith(DeviceID, StringComparison.InvariantCultureIgnoreCase))
+					{
+						return row as ManagementObject;
+					}
 				}
 			}
 
@@ -300,18 +304,20 @@ namespace WakeOnLan
 
 		private ManagementObject getMagicPacketSetting()
 		{
-			var searcher =
+			using (var searcher =
 				new ManagementObjectSearcher(
 					new ManagementScope("root/wmi"),
-					new ObjectQuery("SELECT * FROM MSNdis_DeviceWakeOnMagicPacketOnly"));
-
-			foreach (var row in searcher.Get())
+					new ObjectQuery("SELECT * FROM MSNdis_DeviceWakeOnMagicPacketOnly")))
+			using (var rows = searcher.Get())
 			{
-				var instanceName = row["InstanceName"] as string;
-
-				if (instanceName.StartsWith(DeviceID, StringComparison.InvariantCultureIgnoreCase))
+				foreach (var row in rows)
 				{
-					return row as ManagementObject;
+					var instanceName = row["InstanceName"] as string;
+
+					if (instanceName.StartsWith(DeviceID, StringComparison.InvariantCultureIgnoreCase))
+					{
+						return row as ManagementObject;
+					}
 				}
 			}
 

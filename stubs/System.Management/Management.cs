@@ -26,7 +26,7 @@ namespace System.Management
 		internal string QueryString { get; private set; }
 	}
 
-	public class ManagementObjectSearcher
+	public class ManagementObjectSearcher : IDisposable
 	{
 		private readonly ManagementScope _scope;
 
@@ -42,9 +42,16 @@ namespace System.Management
 		{
 			return new ManagementObjectCollection(WmiClasses.Query(_scope.Path, _query.QueryString));
 		}
+
+		/// <summary>
+		/// Holds nothing to release here, unlike WMI's.
+		/// </summary>
+		public void Dispose()
+		{
+		}
 	}
 
-	public class ManagementObjectCollection : IEnumerable<ManagementBaseObject>
+	public class ManagementObjectCollection : IEnumerable<ManagementBaseObject>, IDisposable
 	{
 		private readonly List<ManagementBaseObject> _objects;
 
@@ -61,6 +68,10 @@ namespace System.Management
 		IEnumerator IEnumerable.GetEnumerator()
 		{
 			return GetEnumerator();
+		}
+
+		public void Dispose()
+		{
 		}
 	}
 }
