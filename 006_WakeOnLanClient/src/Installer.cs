@@ -28,10 +28,19 @@ namespace WakeOnLanClient
             }
 
             // UseNewContext makes the installer write a fresh log. Commit must follow a successful
-            // Install, because an install that is never committed is left incomplete.
+            // Install, and a failed Install is rolled back, because an install that is neither
+            // committed nor rolled back is left incomplete.
             using (var installer = new AssemblyInstaller("WakeOnLanServiceHost.exe", commandLineArguments.ToArray()) { UseNewContext = true })
             {
-                installer.Install(savedState);
+                try
+                {
+                    installer.Install(savedState);
+                }
+                catch
+                {
+                    installer.Rollback(savedState);
+                    throw;
+                }
                 installer.Commit(savedState);
             }
         }

@@ -48,10 +48,18 @@ namespace WakeOnLanClient
                 {
                     var installer = new Installer();
 
-                    // An existing service is removed first so that reinstalling can take the new
-                    // addresses.
+                    // An existing service is stopped and removed first so that reinstalling can
+                    // take the new addresses; a running one would only be marked for deletion.
                     if (isInstalled)
                     {
+                        using (var running = ServiceController.GetServices().Single(value => string.Equals(value.ServiceName, "WakeOnLanProxyService", StringComparison.Ordinal)))
+                        {
+                            if (running.Status == ServiceControllerStatus.Running)
+                            {
+                                running.Stop();
+                                running.WaitForStatus(ServiceControllerStatus.Stopped);
+                            }
+                        }
                         installer.UninstallService();
                     }
                     
@@ -59,8 +67,10 @@ namespace WakeOnLanClient
 
                     // Single throws if the service did not get registered, which surfaces as a
                     // failed install rather than a silent one.
-                    var service = ServiceController.GetServices().Single(value => string.Equals(value.ServiceName, "WakeOnLanProxyService", StringComparison.Ordinal));
-                    service.Start();
+                    using (var service = ServiceController.GetServices().Single(value => string.Equals(value.ServiceName, "WakeOnLanProxyService", StringComparison.Ordinal)))
+                    {
+                        service.Start();
+                    }
                 });
         }
 

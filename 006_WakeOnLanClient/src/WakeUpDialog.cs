@@ -94,14 +94,24 @@ namespace WakeOnLanClient
                 }
 
                 // This decides on the same emptiness test as the validation above, so the MAC path
-                // is only taken once the MAC address has been validated.
-                if (string.IsNullOrEmpty(hostNameText))
+                // is only taken once the MAC address has been validated. The client is closed after
+                // the call, or aborted when it fails, so no session stays open.
+                try
                 {
-                    client.WakeUp(macAddressText);
+                    if (string.IsNullOrEmpty(hostNameText))
+                    {
+                        client.WakeUp(macAddressText);
+                    }
+                    else
+                    {
+                        client.WakeUpByHostName(hostNameText);
+                    }
+                    client.Close();
                 }
-                else
+                catch
                 {
-                    client.WakeUpByHostName(hostNameText);
+                    client.Abort();
+                    throw;
                 }
             });
         }
