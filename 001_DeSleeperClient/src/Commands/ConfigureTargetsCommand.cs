@@ -87,11 +87,13 @@ namespace DeSleeper.Client.Commands
             // Any other name runs it remotely from that machine's service file location.
             if(String.IsNullOrEmpty(machineName) || String.Equals("localhost", machineName, StringComparison.InvariantCultureIgnoreCase))
             {
-                Process process = Process.Start(startInfo);
-                process.WaitForExit();
+                using (Process process = Process.Start(startInfo))
+                {
+                    process.WaitForExit();
 
-                // A nonzero exit code is treated as a failure.
-                process.ThrowOn( errorCode=>errorCode!=0 );
+                    // A nonzero exit code is treated as a failure.
+                    process.ThrowOn( errorCode=>errorCode!=0 );
+                }
             }
             else
             {

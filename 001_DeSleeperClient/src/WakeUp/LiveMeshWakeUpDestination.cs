@@ -20,7 +20,7 @@ namespace DeSleeper.Client.WakeUp
         {
         }
 
-        private CloudSettings _settings;
+        private CloudSettings _settings = new CloudSettings();
 
         public override string Description
         {
