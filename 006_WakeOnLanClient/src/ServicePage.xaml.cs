@@ -80,12 +80,14 @@ namespace WakeOnLanClient
                 {
                     // Single throws when the service is missing, so uninstalling a service that is
                     // already gone reports an error.
-                    var service = ServiceController.GetServices().Single(value => string.Equals(value.ServiceName, "WakeOnLanProxyService", StringComparison.Ordinal));
-                    // Only a running service is stopped; calling Stop on a stopped service would
-                    // throw.
-                    if (service.Status == ServiceControllerStatus.Running)
+                    using (var service = ServiceController.GetServices().Single(value => string.Equals(value.ServiceName, "WakeOnLanProxyService", StringComparison.Ordinal)))
                     {
-                        service.Stop();
+                        // Only a running service is stopped; calling Stop on a stopped service
+                        // would throw.
+                        if (service.Status == ServiceControllerStatus.Running)
+                        {
+                            service.Stop();
+                        }
                     }
 
                     var installer = new Installer();
