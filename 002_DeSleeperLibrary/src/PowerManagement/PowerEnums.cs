@@ -130,7 +130,7 @@ namespace DeSleeper.Library.PowerManagement
 		/// <summary>Access scheme (power scheme data)</summary>
 		ACCESS_SCHEME = 0x10,
 		/// <summary>Access Subgroup (list of settings for a subgroup)</summary>
-		ACCESS_SUBGROUPACCESS_SUBGROUP = 0x11,
+		ACCESS_SUBGROUP = 0x11,
 		/// <summary>Access individual setting</summary>
 		ACCESS_INDIVIDUAL_SETTING = 0x12,
 		/// <summary>

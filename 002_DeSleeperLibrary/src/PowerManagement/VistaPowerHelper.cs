@@ -342,7 +342,7 @@ namespace DeSleeper.Library.PowerManagement
 					}
 					// Depends on the enum order: AC+1 is ACIndex and DC+1 is DCIndex. Reordering
 					// PowerValueType breaks this line.
-					WritePowerValue(schemeGuid, subgroupGuid, settingGuid, (PowerValueType)(valueType + 1), actualIndex);
+					WritePowerValue(schemeGuid, subgroupGuid, settingGuid, valueType + 1, actualIndex);
 					return;
 				case PowerValueType.ACIndex:
 					writeFunc = delegate(IntPtr rootPowerKey, IntPtr schemeGuidPtr, IntPtr subgroupGuidPtr, IntPtr settingGuidPtr, IntPtr buffer, UInt32 bufferSize)
