@@ -13,7 +13,7 @@ namespace WakeOnLan
 
 		const int _recordSize = _macSize;
 
-		const int _macRepititionCount = 16;
+		const int _macRepetitionCount = 16;
 
 		public static void WakeUp(string mac)
 		{
@@ -38,18 +38,18 @@ namespace WakeOnLan
 
 				// Magic packet layout: 6 bytes of 0xFF, then the MAC repeated 16 times, giving 102
 				// bytes.
-				byte[] buffer = new byte[6 + (16 * 6)];
+				byte[] buffer = new byte[_recordSize + (_macRepetitionCount * _recordSize)];
 
-				for (int i = 0; i < 6; i++)
+				for (int i = 0; i < _recordSize; i++)
 				{
 					buffer[i] = 0xFF;
 				}
 
-				for (int i = 1; i <= _macRepititionCount; i++)
+				for (int i = 1; i <= _macRepetitionCount; i++)
 				{
 					// The MAC copies start at offset 6, after the 0xFF header; the mac array must
 					// hold at least 6 bytes or Array.Copy throws.
-					Array.Copy(mac, 0, buffer, i * 6, 6);
+					Array.Copy(mac, 0, buffer, i * _recordSize, _macSize);
 				}
 
 				socket.Send(buffer);
