@@ -183,8 +183,7 @@ namespace DeSleeper.Service
                 return element;
             }
 
-            var peerBinding = ServiceModelGroup.Bindings.NetPeerTcpBinding.Bindings[_peerDefaultBindingName];
-            return peerBinding;
+            return ServiceModelGroup.Bindings.NetPeerTcpBinding.Bindings[_peerDefaultBindingName];
         }
 
         private ServiceElement _setupRegisterServiceElement(ServiceBehaviorElement behaviorElement,IBindingConfigurationElement bindingElement)

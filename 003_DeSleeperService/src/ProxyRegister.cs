@@ -148,10 +148,10 @@ namespace DeSleeper.Service
             var local = from networkInterface in NetworkInterface.GetAllNetworkInterfaces()
                         from address in networkInterface.GetIPProperties().UnicastAddresses
                         select new { networkInterface = networkInterface, address = address };
-            var selected = from unique in local
-                           where unique.networkInterface.OperationalStatus == OperationalStatus.Up
-                                 && unique.address.Address.AddressFamily == AddressFamily.InterNetwork
-                           select new { networkInterface = unique.networkInterface, address = unique.address };
+            var selected = from pair in local
+                           where pair.networkInterface.OperationalStatus == OperationalStatus.Up
+                                 && pair.address.Address.AddressFamily == AddressFamily.InterNetwork
+                           select pair;
             foreach (var item in selected)
             {
                 proxy.RegisterForSubnet(Dns.GetHostName(),

@@ -121,13 +121,13 @@ namespace DeSleeper.Service.Model
 
         public void WakeUpRegisteredHost(string hostName)
         {
-            var interfaceAddresses = from intf in
+            var interfaceAddresses = from item in
                                          NetworkInterface.GetAllNetworkInterfaces().SelectMany(intf =>
                                                                                                  intf.GetIPProperties().UnicastAddresses,
                                                                                                (intf, address) => new { intf, address })
                                      // Verify interface is enabled
-                                     where intf.intf.OperationalStatus == OperationalStatus.Up
-                                     select intf.address;
+                                     where item.intf.OperationalStatus == OperationalStatus.Up
+                                     select item.address;
 
             HostInfo hostInfo;
 
@@ -136,8 +136,8 @@ namespace DeSleeper.Service.Model
                 throw new InvalidOperationException("Unregistered host, wake up failed.");
             }
 
-            var multicastNetwork = interfaceAddresses.Any(address => address.Address.AddressFamily == AddressFamily.InterNetwork && address.IPv4Mask != null && (address.Address.Address & address.IPv4Mask.Address) == (hostInfo.Current.Address & address.IPv4Mask.Address));
-            if (multicastNetwork)
+            var onLocalSubnet = interfaceAddresses.Any(address => address.Address.AddressFamily == AddressFamily.InterNetwork && address.IPv4Mask != null && (address.Address.Address & address.IPv4Mask.Address) == (hostInfo.Current.Address & address.IPv4Mask.Address));
+            if (onLocalSubnet)
             {
                 WakeOnLanHelper.WakeUp(hostInfo.MacAddress);
             }
