@@ -49,15 +49,15 @@ namespace WakeOnLanServiceHost
 
         private void ProjectInstaller_BeforeInstall(object sender, System.Configuration.Install.InstallEventArgs e)
         {
-            var config = ConfigurationManager.OpenExeConfiguration(System.Reflection.Assembly.GetExecutingAssembly().Location);
-            var init = new ConfigurationBuilder(config);
+            var configuration = ConfigurationManager.OpenExeConfiguration(System.Reflection.Assembly.GetExecutingAssembly().Location);
+            var configurationBuilder = new ConfigurationBuilder(configuration);
 
             Uri localAddress = null;
             if (Context.Parameters.ContainsKey("LocalAddress") && !Uri.TryCreate(Context.Parameters["LocalAddress"], UriKind.Absolute, out localAddress))
             {
                 _logger.Warn("Local Address [{0}] was not valid, installing with default address.", Context.Parameters["LocalAddress"]);
             }
-            init.SetupWakeUpService(localAddress);
+            configurationBuilder.SetupWakeUpService(localAddress);
 
             if (Context.Parameters.ContainsKey("PeerAddress"))
             {
@@ -66,10 +66,10 @@ namespace WakeOnLanServiceHost
                 {
                     _logger.Warn("Peer Address [{0}] was not valid, installing with default address.", Context.Parameters["PeerAddress"]);
                 }
-                init.SetupPeerService(peerAddress);
+                configurationBuilder.SetupPeerService(peerAddress);
             }
 
-            init.Save();
+            configurationBuilder.Save();
         }
     }
 }
