@@ -205,8 +205,8 @@ namespace WakeOnLanClient.Security
                                                         ref bool save,
                                                         CREDUI_FLAGS flags)
         {
-            StringBuilder userPassword = new StringBuilder(MAX_USER_NAME);
-            StringBuilder user = new StringBuilder(MAX_PASSWORD);
+            StringBuilder userPassword = new StringBuilder(MAX_PASSWORD);
+            StringBuilder user = new StringBuilder(MAX_USER_NAME);
             // The native API takes the save flag as an int, so true becomes 1 and false becomes 0,
             // and any nonzero result becomes true again.
             int intSave = Convert.ToInt32(save);
@@ -239,9 +239,9 @@ namespace WakeOnLanClient.Security
         public static CredUIReturnCodes ParseUserName(string userName, ref string userPart, ref string domainPart)
         {
             StringBuilder user = new StringBuilder(MAX_USER_NAME);
-            StringBuilder domain = new StringBuilder(MAX_PASSWORD);
+            StringBuilder domain = new StringBuilder(MAX_DOMAIN);
 
-            CredUIReturnCodes returnCode = CredUIParseUserName(userName, user, MAX_USER_NAME, domain, MAX_PASSWORD);
+            CredUIReturnCodes returnCode = CredUIParseUserName(userName, user, MAX_USER_NAME, domain, MAX_DOMAIN);
             userPart = user.ToString();
             domainPart = domain.ToString();
 
