@@ -54,24 +54,24 @@ namespace DeSleeper.Client
 
         private void executionStarting(object sender, EventArgs e)
         {
-            // Both handlers expect an AsyncCommand sender; any other sender leaves c null and
+            // Both handlers expect an AsyncCommand sender; any other sender leaves command null and
             // reading Text throws.
-            AsyncCommand c = sender as AsyncCommand;
-            errorTextBlock.Text = string.Format("Performing {0} ...", c.Text);
+            AsyncCommand command = sender as AsyncCommand;
+            errorTextBlock.Text = string.Format("Performing {0} ...", command.Text);
             errorTextBlock.State = LastActionState.InProgress;
         }
 
         private void executionComplete(object sender, RunWorkerCompletedEventArgs e)
         {
-            AsyncCommand c = sender as AsyncCommand;
+            AsyncCommand command = sender as AsyncCommand;
 
             if (e.Error == null)
             {
-                handleSuccess(c.Text);
+                handleSuccess(command.Text);
             }
             else
             {
-                handleException(c.Text, e.Error);
+                handleException(command.Text, e.Error);
             }
 
             // Refresh the interfaces.

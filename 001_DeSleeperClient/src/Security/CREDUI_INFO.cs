@@ -1,3 +1,4 @@
+using System;
 using System.Runtime.InteropServices;
 
 namespace DeSleeper.Client.Security
@@ -17,7 +18,7 @@ namespace DeSleeper.Client.Security
         /// <summary>
         ///     Specifies a handle to the parent window to the dialog box.
         /// </summary>
-        public nint hwndParent;
+        public IntPtr hwndParent;
 
         /// <summary>
         ///     Pointer to a null-terminated string to be displayed above the username and password edit controls.
@@ -34,6 +35,6 @@ namespace DeSleeper.Client.Security
         /// <summary>
         ///     Handle to a bitmap that will appear in the dialog box.
         /// </summary>
-        public nint hbmBanner;
+        public IntPtr hbmBanner;
     }
 }

@@ -13,8 +13,6 @@ using DeSleeper.Client.Security;
 using DeSleeper.Client.WakeOnLanService;
 using DeSleeper.Library;
 using NLog;
-using Click=System.Windows.Controls.Primitives.ButtonBase;
-using Action=System.Action;
 
 namespace DeSleeper.Client.WakeUp
 {
@@ -84,7 +82,7 @@ namespace DeSleeper.Client.WakeUp
             return new ProxyWakeUpDestination();
         }
 
-        public global::DeSleeper.Client.WakeOnLanService.WakeUpServiceClient CreateClient()
+        public WakeUpServiceClient CreateClient()
         {
             WakeUpServiceClient client = new WakeUpServiceClient();
             // The binding settings come from the configuration entry named "SecuredDefault".
