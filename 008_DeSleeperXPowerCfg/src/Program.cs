@@ -30,8 +30,7 @@ namespace DeSleeper.XPowerCfg
 			if (parser.ShouldList)
 			{
 				Console.WriteLine();
-				var schemes = PowerScheme.GetPowerSchemes();
-				foreach (var scheme in schemes)
+				foreach (var scheme in PowerScheme.GetPowerSchemes())
 				{
 					writeSchemeHeadline(scheme);
 				}
