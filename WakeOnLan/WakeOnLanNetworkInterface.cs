@@ -248,16 +248,16 @@ namespace WakeOnLan
 		private string _macAddress;
 
 		private static ConfigurationState getSettingState(
-			ManagementBaseObject wakeEnableSetting,
+			ManagementBaseObject setting,
 			string propertyName)
 		{
-			if (null == wakeEnableSetting)
+			if (null == setting)
 			{
 				return ConfigurationState.Unsupported;
 			}
 
 			// A missing or non-boolean property yields null and is reported as Unsupported.
-			var state = wakeEnableSetting[propertyName] as bool?;
+			var state = setting[propertyName] as bool?;
 
 			if (!state.HasValue)
 			{
